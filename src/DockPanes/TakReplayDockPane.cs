@@ -277,7 +277,7 @@ namespace TakReplay.DockPanes
             get
             {
                 var timeSpan = DownloadEndTime - DownloadStartTime;
-                return timeSpan.TotalHours + timeSpan.ToString("\\:mm");
+                return (int)timeSpan.TotalHours + timeSpan.ToString("\\:mm");
             }
         }
 
@@ -691,6 +691,10 @@ namespace TakReplay.DockPanes
             State = RecorderState.Listing;
 
             _takReplayListener.EventRecorded -= OnEventRecorded;
+
+            // Raised on the listener's worker thread; null when fewer than two events were stored.
+            if (e.TakReplayDatabase != null)
+                Dispatch(() => _viewModels.Add(new TakReplayDatabaseViewModel(e.TakReplayDatabase)));
 
             OnRecordingStateChanged();
         }

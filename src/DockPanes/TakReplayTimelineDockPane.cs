@@ -366,7 +366,7 @@ namespace TakReplay.DockPanes
 
                 if (_events == null || _events.Count < 2) return ret;
 
-                for (int i = _events.Count - 1; i > 0; i--)
+                for (int i = _events.Count - 1; i >= 0; i--)
                 {
                     var evt = _events[i];
 
@@ -828,7 +828,7 @@ namespace TakReplay.DockPanes
             categoryAxis.Position = AxisPosition.Bottom;
             categoryAxis.AxislineColor = OxyColors.White;
             categoryAxis.TicklineColor = OxyColors.Transparent;
-            categoryAxis.MajorGridlineStyle = LineStyle.Hidden;
+            categoryAxis.MajorGridlineStyle = LineStyle.None;
             categoryAxis.MajorStep = 15.0;
             // A zero gap makes the columns touch, so the chart reads as a continuous density
             // strip.
@@ -914,7 +914,7 @@ namespace TakReplay.DockPanes
                     _bottomAxis.ActualLabels.Add(string.Empty);
             }
 
-            _plot.Update(true);
+            _plot.InvalidatePlot(true);
             IsLoading = false;
         }
     }

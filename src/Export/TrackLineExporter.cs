@@ -11,7 +11,6 @@ using WinTak.CursorOnTarget.Routes.Models;
 using WinTak.Common.CoT;
 using WinTak.Common.Utils;
 using WinTak.Export;
-using WinTak.Export.Models;
 using WinTak.Graphics;
 using TakReplay.Models;
 using TakReplay.Services;

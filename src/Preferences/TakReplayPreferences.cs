@@ -1,4 +1,5 @@
 using TakReplay.Properties;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.IO;
 using WinTak.Common.Preferences;

@@ -1,6 +1,5 @@
 using atakmap.cpp_cli.feature;
 using Newtonsoft.Json;
-using Prism.Events;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

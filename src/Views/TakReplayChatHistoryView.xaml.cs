@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace TakReplay.Views
+{
+    public partial class TakReplayChatHistoryView : UserControl
+    {
+        public TakReplayChatHistoryView()
+        {
+            InitializeComponent();
+        }
+    }
+}
