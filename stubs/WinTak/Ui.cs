@@ -52,7 +52,8 @@ namespace WinTak.UI.Controls
         public string PrimaryButtonText { get; set; }
         public string SecondaryButtonText { get; set; }
 
-        public event EventHandler<ContentDialogButtonClickEventArgs> PrimaryButtonClicked;
+        /// <summary>Never raised: the dialog is not shown here.</summary>
+        public event EventHandler<ContentDialogButtonClickEventArgs> PrimaryButtonClicked { add { } remove { } }
 
         public void Show()
         {
