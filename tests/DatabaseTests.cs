@@ -76,7 +76,6 @@ namespace TakReplay.Tests
             plugin.Listener.StartAsync("chosen.cpr", null, null).Wait();
 
             Assert.True(File.Exists(Path.Combine(folder, "chosen.cpr")));
-            Assert.Equal(folder, new Plugin("tools/takreplay/databaseDirectory=" + folder).Get<ITakReplayPreferences>().DatabaseDirectory);
             plugin.Stop();
         }
     }

@@ -125,7 +125,9 @@ namespace Host
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);
                 // Reading the exports' metadata and the imports loads every type they name.
                 var part = AttributedModelServices.CreatePartDefinition(type, null);
-                return part.ExportDefinitions.Select(d => d.Metadata.Count).Count() >= 0 && part.ImportDefinitions.Count() >= 0;
+                part.ExportDefinitions.SelectMany(d => d.Metadata).ToList();
+                part.ImportDefinitions.ToList();
+                return true;
             }
             catch (Exception e)
             {

@@ -124,7 +124,7 @@ namespace WinTak.CursorOnTarget.Routes.Models
         /// <summary>A "u-d-f" event whose links are the points of the item's polyline.</summary>
         public CotEvent ToCot()
         {
-            var poly = _item as Polyline ?? (Polyline)_item.MapItems.GetItem("poly");
+            var poly = (Polyline)_item.MapItems.GetItem("poly");
             var first = poly.Points.FirstOrDefault();
             string uid = _item.Properties.TryGetValue("uid", out object u) ? (string)u : _item.Uid;
             var xml = new XmlDocument();

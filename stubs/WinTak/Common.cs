@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Xml;
 using TAKEngine.Core;
 using WinTak.Graphics;
@@ -57,6 +58,16 @@ namespace WinTak.Common.Commo
 
     public class InputConnection
     {
+        /// <summary>A multicast address (224-239.x.x.x) is the group listened to; any other host means unicast.</summary>
+        public InputConnection(Uri uri)
+        {
+            Name = uri.OriginalString;
+            Scheme = uri.Scheme;
+            Port = uri.Port;
+            McastList = new List<string> { uri.Host };
+            HasUnicast = !(IPAddress.TryParse(uri.Host, out IPAddress address) && address.GetAddressBytes()[0] >= 224 && address.GetAddressBytes()[0] <= 239);
+        }
+
         public string Name { get; }
         public string Scheme { get; }
         public bool HasUnicast { get; }

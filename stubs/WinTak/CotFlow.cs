@@ -63,7 +63,11 @@ namespace WinTak.CursorOnTarget.Services
                 .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(u => new StreamingConnection(new Uri(u.Trim()))).ToList();
 
-        public IEnumerable<InputConnection> GetInputConnections() => new List<InputConnection>();
+        /// <summary>The input connections are the URIs of the setting "network/input", separated by ';'.</summary>
+        public IEnumerable<InputConnection> GetInputConnections() =>
+            PreferenceUtils.GetSettingsValue("network/input", string.Empty)
+                .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(u => new InputConnection(new Uri(u.Trim()))).ToList();
 
         public MapItem GetMapItem(string uid) => uid != null && _items.TryGetValue(uid, out MapItem item) ? item : null;
 

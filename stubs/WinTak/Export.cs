@@ -33,9 +33,9 @@ namespace WinTak.Export
 
         protected abstract void Write(Stream stream);
 
-        protected static Polyline Track(MapItem item) => item as Polyline ?? (Polyline)item.MapItems.GetItem("poly");
+        protected static Polyline Track(MapItem item) => (Polyline)item.MapItems.GetItem("poly");
 
-        protected static string Name(MapItem item) => item.Properties.TryGetValue("callsign", out object name) ? name as string : item.Uid;
+        protected static string Name(MapItem item) => (string)item.Properties["callsign"];
 
         protected static string Number(double value) => value.ToString(CultureInfo.InvariantCulture);
     }

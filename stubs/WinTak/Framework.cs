@@ -49,7 +49,7 @@ namespace WinTak.Framework
 
 namespace WinTak.Framework.Docking
 {
-    public enum DockLocation { Left, Right, Top, Bottom, Floating }
+    public enum DockLocation { Bottom }
 
     public interface IDockPane
     {

@@ -56,7 +56,7 @@ namespace atakmap.cpp_cli.feature
 
     public abstract class Geometry
     {
-        public enum Dimension { _2D, _3D }
+        public enum Dimension { _2D }
 
         internal abstract IList<Point> Points { get; }
     }
