@@ -496,15 +496,16 @@ namespace TakReplay.DockPanes
         }
             
         /// <summary>
-        /// Only the endpoints of checked connections are passed to the listener. State changes to
-        /// Recording only when the listener raises RecordingStarted.
+        /// Only the endpoints of checked connections are passed to the listener; with RecordAllInputs
+        /// none are, so every source is recorded. State changes to Recording only when the listener
+        /// raises RecordingStarted.
         /// </summary>
         private void StartRecording()
         {
             var connectionStrings = new List<string>();
             foreach (var connection in Connections)
             {
-                if (connection.Selected)
+                if (connection.Selected && !RecordAllInputs)
                     connectionStrings.Add(connection.Endpoint);
             }
 

@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
+using OxyPlot;
 using TakReplay.DockPanes;
 
 namespace TakReplay.Views
@@ -18,8 +20,8 @@ namespace TakReplay.Views
         }
 
         /// <summary>
-        /// Moves the cursor to the given fraction (0..1) of the chart's width. May be called from
-        /// any thread.
+        /// Moves the cursor to the given fraction (0..1) of the chart's plot area, where the bars are
+        /// drawn. May be called from any thread.
         /// </summary>
         internal void UpdateCursorPosition(double percentProgress)
         {
@@ -39,8 +41,10 @@ namespace TakReplay.Views
 
         private void PlaceCursor()
         {
-            // The line's own width is taken off so it stays visible at the right end.
-            double left = _cursorPosition * Math.Max(0.0, ChartArea.ActualWidth - CursorLine.Width);
+            // The plot area is inset by the left axis; the line's own width is taken off so it stays
+            // visible at the right end.
+            var plotArea = PlotArea;
+            double left = plotArea.Left + _cursorPosition * Math.Max(0.0, plotArea.Width - CursorLine.Width);
             CursorLine.Margin = new Thickness(left, 0.0, 0.0, 0.0);
         }
 
@@ -63,18 +67,25 @@ namespace TakReplay.Views
             UpdateCursorPosition(0.0);
         }
 
+        /// <summary>
+        /// The model's plot area in the chart's coordinates, empty until the chart has been drawn.
+        /// </summary>
+        private OxyRect PlotArea => _pane?.Model?.PlotArea ?? new OxyRect();
+
         private void OnChartSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            PlaceCursor();
+            // After the chart is drawn at its new size, so that the plot area is current.
+            Dispatcher.BeginInvoke(new Action(PlaceCursor), DispatcherPriority.Loaded);
         }
 
         private void OnChartPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // UpdatePlayerTime needs the recording's events, which are loaded before Model is set.
-            if (_pane == null || _pane.Model == null || _pane.IsLoading || ChartArea.ActualWidth <= 0.0)
+            var plotArea = PlotArea;
+            if (_pane == null || _pane.Model == null || _pane.IsLoading || plotArea.Width <= 0.0)
                 return;
 
-            double fraction = Math.Max(0.0, Math.Min(1.0, e.GetPosition(ChartArea).X / ChartArea.ActualWidth));
+            double fraction = Math.Max(0.0, Math.Min(1.0, (e.GetPosition(ChartArea).X - plotArea.Left) / plotArea.Width));
             _pane.UpdatePlayerTime(fraction);
             // UpdatePlayerTime sets the time without going through the PlayerTime setter, so the
             // cursor is not moved by the pane.

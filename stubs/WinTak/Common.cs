@@ -15,7 +15,7 @@ namespace WinTak.Common.Preferences
 {
     public static class Environment
     {
-        public static string UserApplicationDataPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "WinTAK");
+        public static string UserApplicationDataPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "MapHost");
     }
 }
 

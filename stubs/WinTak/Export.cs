@@ -50,7 +50,7 @@ namespace WinTak.Export
 
         protected override void Write(Stream stream)
         {
-            new XDocument(new XElement(Gpx + "gpx", new XAttribute("version", "1.1"), new XAttribute("creator", "WinTAK"),
+            new XDocument(new XElement(Gpx + "gpx", new XAttribute("version", "1.1"), new XAttribute("creator", "TakReplay"),
                 MapItems.Select(item => new XElement(Gpx + "trk", new XElement(Gpx + "name", Name(item)), new XElement(Gpx + "trkseg",
                     Track(item).Points.Select(p => new XElement(Gpx + "trkpt", new XAttribute("lat", Number(p.Latitude)), new XAttribute("lon", Number(p.Longitude))))))))).Save(stream);
         }

@@ -101,7 +101,7 @@ namespace atakmap.cpp_cli.feature
         bool intersects(long geometryId1, long geometryId2);
     }
 
-    /// <summary>Keeps geometries in memory; the first one's ring is the area the others are tested against.</summary>
+    /// <summary>Keeps geometries in memory by id; contains(a, b) and intersects(a, b) test geometry b against the ring of geometry a.</summary>
     public class SpatialCalculator : SpatialDbInterface, IDisposable
     {
         private readonly Dictionary<long, Geometry> _geometries = new Dictionary<long, Geometry>();
