@@ -18,9 +18,6 @@ namespace Prism.Mef.Modularity
     {
         public ModuleExportAttribute(Type moduleType) : base(typeof(Prism.Modularity.IModule))
         {
-            ModuleType = moduleType;
         }
-
-        public Type ModuleType { get; }
     }
 }
