@@ -357,6 +357,7 @@ namespace TakReplay.DockPanes
                 NotifyPropertyChanged(nameof(NumberRecordedChatMessages));
                 _dispatchTimer.Start();
                 State = RecorderState.Recording;
+                _takReplayListener.EventRecorded -= OnEventRecorded;
                 _takReplayListener.EventRecorded += OnEventRecorded;
             }
         }
@@ -485,11 +486,14 @@ namespace TakReplay.DockPanes
             }
 
             var database = await _serverRecordingOption.CreateDatabaseAsync(new Uri(SelectedServerUri), DownloadStartTime, DownloadEndTime, fileName, envelope);
-            // Same rule as at load time: a recording with one event or fewer is not listed.
+            // Same rule as at load time: a recording with one event or fewer is not listed, and
+            // its file is closed.
             if (database != null && database.GetCount() > 1)
             {
                 _viewModels.Add(new TakReplayDatabaseViewModel(database));  
             }
+            else
+                database?.Close();
 
             State = RecorderState.Listing;
             _statusIndicator.RemoveProgressNotifier(progress);
@@ -558,11 +562,13 @@ namespace TakReplay.DockPanes
 
         /// <summary>
         /// IsSelectingArea stays true after the await; only ResetArea clears it. AreaChanged is
-        /// only subscribed when an area was returned.
+        /// only subscribed when an area was returned, and only on the option last chosen.
         /// </summary>
         private async void SelectArea(IAreaSelectionOption areaSelectionOption)
         {
             IsSelectingArea = true;
+            if (_areaSelectionOption != null)
+                _areaSelectionOption.AreaChanged -= OnAreaChanged;
             _areaSelectionOption = areaSelectionOption;
             _selectedArea = await _areaSelectionOption.SelectAreaAsync();
             if (_selectedArea != null)
@@ -607,6 +613,8 @@ namespace TakReplay.DockPanes
             IsSelectingArea = false;
             IsAreaSelected = false;
 
+            if (_areaSelectionOption != null)
+                _areaSelectionOption.AreaChanged -= OnAreaChanged;
             _areaSelectionOption?.CancelSelection();
 
             _selectedArea = null;
@@ -670,10 +678,11 @@ namespace TakReplay.DockPanes
 
         /// <summary>
         /// Subscribing here, not in StartRecording, also covers recordings started outside this
-        /// pane.
+        /// pane. A resume raises this again, so any earlier subscription is dropped first.
         /// </summary>
         private void OnRecordingStarted(object sender, EventArgs e)
         {
+            _takReplayListener.EventRecorded -= OnEventRecorded;
             _takReplayListener.EventRecorded += OnEventRecorded;
 
             State = RecorderState.Recording;

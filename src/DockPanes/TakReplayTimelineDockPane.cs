@@ -433,8 +433,8 @@ namespace TakReplay.DockPanes
                 if (_speed == 1)
                 {
                     _speed = -1;
-                    // Needs _events loaded. The index is clamped again in ReplayEvents.
-                    _eventIdx = _events.Count - 1;
+                    // The index is clamped again in ReplayEvents. With no events loaded it is -1.
+                    _eventIdx = (_events?.Count ?? 0) - 1;
                 }
                 else
                 {
@@ -530,6 +530,9 @@ namespace TakReplay.DockPanes
         /// </summary>
         private void ReplayEvents(DateTime previousTime, DateTime playerTime)
         {
+            // A recording of one event or fewer has no events loaded, so there is nothing to replay.
+            if (_events == null)
+                return;
             Dictionary<string, Tuple<int, bool>> dictionary = new Dictionary<string, Tuple<int, bool>>();
             if (playerTime < previousTime)
             {
@@ -591,13 +594,14 @@ namespace TakReplay.DockPanes
                 MapItem mapItem = GetMapObject(eventRecord.Uid);
                 string empty = eventRecord.Message;
                 // Before hiding, the item's current visibility is saved under
-                // "replayVisibilityState". IsItemUserVisible reads it back when the item
-                // reappears.
+                // "replayVisibilityState" unless a saved one is still there. IsItemUserVisible
+                // reads it back when the item reappears.
                 if (rewind && eventRecord.PreviousEventIndex == -1 || !rewind && empty == "DELETE")
                 {
                     if (mapItem != null)
                     {
-                        mapItem.Properties.Add("replayVisibilityState", mapItem.Visible);
+                        if (!mapItem.Properties.ContainsKey("replayVisibilityState"))
+                            mapItem.Properties.Add("replayVisibilityState", mapItem.Visible);
                         mapItem.Visible = false;
                         if (_mapEventPositions.ContainsKey(eventRecord.Uid))
                             _mapEventPositions.Remove(eventRecord.Uid);
@@ -853,7 +857,7 @@ namespace TakReplay.DockPanes
 
         /// <summary>
         /// Loads all events and rebuilds the time range and the density chart. Timelines with fewer
-        /// than two events are left unchanged.
+        /// than two events load no events and are otherwise left unchanged.
         /// </summary>
         private async void UpdateTimeline()
         {
@@ -861,7 +865,10 @@ namespace TakReplay.DockPanes
                 return;
             var numEvents = SelectedViewModel.Database.GetCount();
             if (numEvents <= 1)
+            {
+                _events = null;
                 return;
+            }
             IsLoading = true;
             _events = await SelectedViewModel.Database.GetEventsAsync();
 

@@ -69,14 +69,15 @@ namespace TakReplay.SelectionOptions
                 if (mapViewControl.Extent != null)
                 {
                     // Corners run from (min, min) up the west edge, across the top and down the
-                    // east side. Closed joins the fourth corner back to the first, so that corner
-                    // is not repeated.
+                    // east side.
                     _mapExtentPolyline.Add(new GeoPoint(mapViewControl.Extent.getMinY(), mapViewControl.Extent.getMinX()));
                     _mapExtentPolyline.Add(new GeoPoint(mapViewControl.Extent.getMaxY(), mapViewControl.Extent.getMinX()));
                     _mapExtentPolyline.Add(new GeoPoint(mapViewControl.Extent.getMaxY(), mapViewControl.Extent.getMaxX()));
                     _mapExtentPolyline.Add(new GeoPoint(mapViewControl.Extent.getMinY(), mapViewControl.Extent.getMaxX()));
-                    _mapExtentPolyline.Closed = true;
                 }
+                // Closed joins the fourth corner back to the first, so that corner is not repeated,
+                // also when the first extent change fills the points.
+                _mapExtentPolyline.Closed = true;
             }
 
             return Task.FromResult((VectorMapItemBase)_mapExtentPolyline);

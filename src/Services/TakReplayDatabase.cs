@@ -148,11 +148,12 @@ namespace TakReplay.Services
 
                     foreach (var record in records)
                     {
-                        // Only the events table feeds the cached count.
+                        // Only the events table feeds the cached count, which starts from the
+                        // rows the file already holds.
                         if (tableName == TableEvents)
                         {
                             if (!_count.HasValue)
-                                _count = 0;
+                                _count = GetCount();
 
                             _count++;
                         }

@@ -189,10 +189,16 @@ namespace TakReplay.Services
         return;
       }
 
-      // Stopping here wakes the worker so the previous database is finalized.
+      // Stopping here wakes the worker, and the new take waits until the worker has finalized the
+      // previous database.
       if(IsRecording)
       {
+        var stopped = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        EventHandler<RecordingEventArgs> onStopped = (s, e) => stopped.TrySetResult(true);
+        RecordingStopped += onStopped;
         StopRecording();
+        await stopped.Task;
+        RecordingStopped -= onStopped;
       }
 
       IEnumerable<EventRecord> initialEvents = null;
@@ -412,11 +418,12 @@ namespace TakReplay.Services
       // Not sure why this Uid is different than the cot event uid
       string mapObjectUid = e.Uid;
       // This handler only acts on uids that the receive handler parked. The uid is removed before
-      // the region test, so an item that fails the test is not retried.
+      // the region test, so an item that fails the test is not retried. Like the receive handler,
+      // it records nothing while paused or once the region filter is gone after a stop.
       if(_missingMapObjectUids.TryGetValue(mapObjectUid, out String source))
       {
         _missingMapObjectUids.Remove(mapObjectUid);
-        if(ShouldLogMapObjectEvent(e.MapItem))
+        if(_spatialCalculator != null && !_recordingPaused && ShouldLogMapObjectEvent(e.MapItem))
         {
           if(!_mapObjectUids.Contains(mapObjectUid))
           {
@@ -921,6 +928,11 @@ namespace TakReplay.Services
         _spatialCalculator.Dispose();
         _spatialCalculator = null;
       }
+      // Later edits to this take's region polyline must not reshape the next take's region.
+      if(_selectedRegion is Polyline p)
+      {
+        p.GeometryChanged -= Polyline_GeometryChanged;
+      }
       _selectedRegion = null;
       _selectedRegionCenter = null;
       _selectedRegionId = -1;
@@ -1022,8 +1034,8 @@ namespace TakReplay.Services
     /// <summary>
     /// Single worker loop. Each wake-up flushes the pending records, and the first wake-up after
     /// recording stops also finalizes the database. A pulse sent while no thread is inside
-    /// Monitor.Wait is not kept, so records can sit in _eventsToProcess until the next pulse
-    /// arrives.
+    /// Monitor.Wait is not kept: a start or stop is still seen on the next turn, but records can
+    /// sit in _eventsToProcess until the next pulse arrives.
     /// </summary>
     private static void PersistThread(object param)
     {
@@ -1039,8 +1051,12 @@ namespace TakReplay.Services
           try
           {
             // Wait releases the lock while blocked. Producers can only add records while the
-            // worker is waiting, so the flush below never races with them.
-            Monitor.Wait(listener);
+            // worker is waiting, so the flush below never races with them. A start or stop not yet
+            // seen is handled without waiting.
+            if(listener.IsRecording == wasRecording)
+            {
+              Monitor.Wait(listener);
+            }
             if(listener.IsRecording)
             {
               wasRecording = true;

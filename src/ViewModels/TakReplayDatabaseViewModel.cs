@@ -67,11 +67,11 @@ namespace TakReplay.ViewModels
                 return;
 
             var progress = new ProgressNotifier(true) { Message = string.Format(Resources.ExportingRecording) };
-            StatusIndicator.AddProgressNotifier(progress);
+            StatusIndicator?.AddProgressNotifier(progress);
 
             var file = await exporter.ExportAsync(_database);
 
-            StatusIndicator.RemoveProgressNotifier(progress);
+            StatusIndicator?.RemoveProgressNotifier(progress);
 
             if (!string.IsNullOrEmpty(file))
             {
@@ -90,7 +90,7 @@ namespace TakReplay.ViewModels
                 EventHandler<ContentDialogButtonClickEventArgs> handler = null;
                 handler = async (s, e) =>
                 {
-                    await ImportManager?.ImportAsync(file, string.Empty);
+                    await (ImportManager?.ImportAsync(file, string.Empty) ?? System.Threading.Tasks.Task.CompletedTask);
                     dialog.PrimaryButtonClicked -= handler;
                 };
                 dialog.PrimaryButtonClicked += handler;
