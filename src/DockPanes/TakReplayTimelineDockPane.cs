@@ -469,7 +469,7 @@ namespace TakReplay.DockPanes
         {
             if (!IsPlaying)
                 return;
-            if (args.ServiceUri == (Uri)null || args.ServiceUri != Constants.ReplayUri)
+            if (args.ServiceUri == null || args.ServiceUri != Constants.ReplayUri)
                 args.Handled = true;
         }
 
@@ -480,21 +480,21 @@ namespace TakReplay.DockPanes
         /// </summary>
         private void OnTick(object sender, EventArgs args)
         {
-            DateTime time1 = PlayerTime + System.TimeSpan.FromMilliseconds(100 * _speed);
-            if (time1 >= EndTime)
+            DateTime playerTime = PlayerTime + System.TimeSpan.FromMilliseconds(100 * _speed);
+            if (playerTime >= EndTime)
             {
                 Pause();
-                time1 = EndTime;
+                playerTime = EndTime;
             }
-            else if (time1 <= StartTime)
+            else if (playerTime <= StartTime)
             {
                 Pause();
-                time1 = StartTime;
+                playerTime = StartTime;
             }
 
-            DateTime time2 = PlayerTime;
-            PlayerTime = time1;
-            ReplayEvents(time2, time1);
+            DateTime previousTime = PlayerTime;
+            PlayerTime = playerTime;
+            ReplayEvents(previousTime, playerTime);
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace TakReplay.DockPanes
                     }
                     else
                     {
-                        if (!(_events[_eventIdx].Time > playerTime))
+                        if (_events[_eventIdx].Time <= playerTime)
                             break;
                         dictionary[_events[_eventIdx].Uid] = new Tuple<int, bool>(_eventIdx, true);
                         --_eventIdx;
@@ -567,7 +567,7 @@ namespace TakReplay.DockPanes
                     }
                     else
                     {
-                        if (!(_events[_eventIdx].Time < playerTime))
+                        if (_events[_eventIdx].Time >= playerTime)
                             break;
                         dictionary[_events[_eventIdx].Uid] = new Tuple<int, bool>(_eventIdx, false);
                         ++_eventIdx;
@@ -592,11 +592,11 @@ namespace TakReplay.DockPanes
             if (eventRecord.Type == "cot")
             {
                 MapItem mapItem = GetMapObject(eventRecord.Uid);
-                string empty = eventRecord.Message;
+                string message = eventRecord.Message;
                 // Before hiding, the item's current visibility is saved under
                 // "replayVisibilityState" unless a saved one is still there. IsItemUserVisible
                 // reads it back when the item reappears.
-                if (rewind && eventRecord.PreviousEventIndex == -1 || !rewind && empty == "DELETE")
+                if (rewind && eventRecord.PreviousEventIndex == -1 || !rewind && message == "DELETE")
                 {
                     if (mapItem != null)
                     {
@@ -613,8 +613,8 @@ namespace TakReplay.DockPanes
                 // Rewinding shows the state before this event, which is the message of the uid's
                 // previous record.
                 if (rewind && eventRecord.PreviousEventIndex >= 0)
-                    empty = _events[eventRecord.PreviousEventIndex].Message;
-                if (empty == "DELETE")
+                    message = _events[eventRecord.PreviousEventIndex].Message;
+                if (message == "DELETE")
                 {
                     if (mapItem != null)
                     {
@@ -654,7 +654,7 @@ namespace TakReplay.DockPanes
                     // Tagged with ReplayUri so OnPreviewMessageReceived lets it through while
                     // playback runs.
                     CoTMessageArgument cotMessageArgs =
-                        new CoTMessageArgument(CotEvent.Parse(empty)) {ServiceUri = Constants.ReplayUri};
+                        new CoTMessageArgument(CotEvent.Parse(message)) {ServiceUri = Constants.ReplayUri};
                     _messageSender.Process(cotMessageArgs);
                 }
                 catch (Exception ex)
@@ -680,7 +680,7 @@ namespace TakReplay.DockPanes
             }
             else
             {
-                if (!(eventRecord.Type == "chat"))
+                if (eventRecord.Type != "chat")
                     return;
                 chatMessage = null;
                 try
@@ -711,7 +711,7 @@ namespace TakReplay.DockPanes
                     if (rewind)
                     {
                         // Rewinding a chat event removes the most recent message with the same Id.
-                        ChatMessage hist = MessageHistory.LastOrDefault<ChatMessage>(x => x.Id == chatMessage.Id);
+                        ChatMessage hist = MessageHistory.LastOrDefault(x => x.Id == chatMessage.Id);
                         if (hist == null)
                             return;
                         MessageHistory.Remove(hist);
@@ -731,8 +731,8 @@ namespace TakReplay.DockPanes
             MapObjectItem mapObjectItem = _mapObjectItemManager.FindItem(mapItem.Uid);
             if (mapObjectItem == null)
                 return true;
-            bool outValue;
-            return !mapItem.GetProperty("replayVisibilityState", out outValue) ? mapObjectItem.Visible : outValue;
+            bool savedVisibility;
+            return !mapItem.GetProperty("replayVisibilityState", out savedVisibility) ? mapObjectItem.Visible : savedVisibility;
         }
 
         /// <summary>
@@ -769,7 +769,7 @@ namespace TakReplay.DockPanes
 
         /// <summary>
         /// Runs ReplayEvent off the UI thread until the pane closes or a newer worker replaces this
-        /// one. The stack is popped newest-first, and stringSet stops an older batch from
+        /// one. The stack is popped newest-first, and replayedUids stops an older batch from
         /// overwriting a uid already replayed in this drain.
         /// </summary>
         private static void ReplayThread(object param)
@@ -782,19 +782,19 @@ namespace TakReplay.DockPanes
                 // Sleeps only when idle, so a burst of batches is drained without delay.
                 if (takReplayTimelineDockPane._replayQueue.Count < 1)
                     Thread.Sleep(100);
-                HashSet<string> stringSet = new HashSet<string>();
-                Dictionary<string, Tuple<int, bool>> result;
-                while (takReplayTimelineDockPane._replayQueue.TryPop(out result))
+                HashSet<string> replayedUids = new HashSet<string>();
+                Dictionary<string, Tuple<int, bool>> batch;
+                while (takReplayTimelineDockPane._replayQueue.TryPop(out batch))
                 {
-                    foreach (KeyValuePair<string, Tuple<int, bool>> keyValuePair in result)
+                    foreach (KeyValuePair<string, Tuple<int, bool>> keyValuePair in batch)
                     {
-                        if (!stringSet.Contains(keyValuePair.Key))
+                        if (!replayedUids.Contains(keyValuePair.Key))
                         {
                             Tuple<int, bool> tuple = keyValuePair.Value;
                             takReplayTimelineDockPane.ReplayEvent(
                                 takReplayTimelineDockPane._events[tuple.Item1],
                                 tuple.Item2);
-                            stringSet.Add(keyValuePair.Key);
+                            replayedUids.Add(keyValuePair.Key);
                         }
                     }
                 }
@@ -816,7 +816,7 @@ namespace TakReplay.DockPanes
             leftAxis.TitleColor = OxyColors.White;
             leftAxis.TickStyle = TickStyle.None;
             // Returning empty strings hides the left-axis numbers while keeping the gridlines.
-            leftAxis.LabelFormatter = new Func<double, string>(LabelFormatter);
+            leftAxis.LabelFormatter = LabelFormatter;
             leftAxis.AxislineColor = OxyColors.White;
             leftAxis.TicklineColor = OxyColors.Transparent;
             leftAxis.IsZoomEnabled = false;
@@ -874,12 +874,12 @@ namespace TakReplay.DockPanes
 
             // The last record is read at GetCount() - 1, so the loaded list must hold at least
             // that many events.
-            var eventRecord1 = _events[0];
-            var eventRecord2 = _events[numEvents - 1];
+            var firstEvent = _events[0];
+            var lastEvent = _events[numEvents - 1];
             // 100 ms of padding on each side keeps the first and last events strictly inside the
             // range. The forward scan excludes events at exactly the new player time.
-            StartTime = eventRecord1.Time - System.TimeSpan.FromMilliseconds(100.0);
-            EndTime = eventRecord2.Time + System.TimeSpan.FromMilliseconds(100.0);
+            StartTime = firstEvent.Time - System.TimeSpan.FromMilliseconds(100.0);
+            EndTime = lastEvent.Time + System.TimeSpan.FromMilliseconds(100.0);
             TimeSpan = EndTime - StartTime;
             ShowChatMessageHistory = _events.Any(x => x.Type == "chat") &&
                                      !(_chatHistoryDockPane != null && _chatHistoryDockPane.IsOpen);
@@ -893,30 +893,28 @@ namespace TakReplay.DockPanes
             _barItems.Clear();
             // At most 250 columns, each covering a whole number of milliseconds. A 60,200 ms span
             // gives 250 columns of 240 ms each (60,200 / 250 = 240.8, truncated).
-            int num1 = Math.Min(Convert.ToInt32(TimeSpan.TotalMilliseconds), 250);
-            int num2 = Convert.ToInt32(TimeSpan.TotalMilliseconds) / num1;
+            int columnCount = Math.Min(Convert.ToInt32(TimeSpan.TotalMilliseconds), 250);
+            int columnMilliseconds = Convert.ToInt32(TimeSpan.TotalMilliseconds) / columnCount;
             int index = 0;
-            for (int index1 = 0; index1 < num1; ++index1)
+            for (int column = 0; column < columnCount; ++column)
             {
                 ColumnItem columnItem = new ColumnItem(0.0, -1);
-                DateTime dateTime1 = StartTime + System.TimeSpan.FromMilliseconds(index1 * num2);
+                DateTime columnTime = StartTime + System.TimeSpan.FromMilliseconds(column * columnMilliseconds);
                 // Each column counts the events at or before its start time. The index carries
                 // over, so every event is counted once.
                 for (; index < numEvents; ++index)
                 {
                     DateTime time = _events[index].Time;
-                    if (!(time <= dateTime1))
+                    if (time > columnTime)
                         break;
-                    ColumnItem local = columnItem;
-                    double num3 = local.Value;
-                    local.Value = num3 + 1.0;
+                    columnItem.Value += 1.0;
                 }
 
                 _barItems.Add(columnItem);
                 // Only every 15th column, matching MajorStep, gets a time label. The others get
                 // empty labels so the category count stays aligned.
-                if (index1 != 0 && index1 % _bottomAxis.MajorStep == 0.0)
-                    _bottomAxis.ActualLabels.Add(dateTime1.ToString("HH:mm:ss"));
+                if (column != 0 && column % _bottomAxis.MajorStep == 0.0)
+                    _bottomAxis.ActualLabels.Add(columnTime.ToString("HH:mm:ss"));
                 else
                     _bottomAxis.ActualLabels.Add(string.Empty);
             }
