@@ -64,28 +64,28 @@ namespace TakReplay.Export
                         Polyline polyline = null;
                         // The first event for a uid fixes the item's properties and line colour.
                         // Later events for that uid only add points.
-                        if (!objects.TryGetValue(evt.Uid, out var value))
+                        if (!objects.TryGetValue(evt.Uid, out var mapItem))
                         {
-                            value = new CompositeMapItem();
-                            value.Properties["source"] = doc;
-                            value.Properties["callsign"] = MapObjectUtils.GetCallsign(value);
-                            value.Properties["uid"] = evt.Uid;
-                            value.Properties["height"] = string.Empty;
-                            value.Properties["height_unit"] = string.Empty;
-                            value.Properties["type"] = "u-d-f";
+                            mapItem = new CompositeMapItem();
+                            mapItem.Properties["source"] = doc;
+                            mapItem.Properties["callsign"] = MapObjectUtils.GetCallsign(mapItem);
+                            mapItem.Properties["uid"] = evt.Uid;
+                            mapItem.Properties["height"] = string.Empty;
+                            mapItem.Properties["height_unit"] = string.Empty;
+                            mapItem.Properties["type"] = "u-d-f";
                             polyline = new Polyline();
                             polyline.Style.StrokeColor = GetColorFromEvent(cotEvent);
                             MapMarker marker = new MapMarker();
-                            if (value is CompositeMapItem item)
+                            if (mapItem is CompositeMapItem item)
                             {
                                 item.AddItem("marker", marker);
                                 item.AddItem("poly", polyline);
-                                objects.Add(evt.Uid, value);
+                                objects.Add(evt.Uid, mapItem);
                             }
                         }
                         else
                         {
-                            polyline = (Polyline)value.MapItems.GetItem("poly");
+                            polyline = (Polyline)mapItem.MapItems.GetItem("poly");
                         }
                         polyline.Add(cotEvent.Point);
                     }
@@ -97,22 +97,22 @@ namespace TakReplay.Export
                 // The keys are copied to an array because entries are removed inside the loop.
                 foreach (string key in objects.Keys.ToArray())
                 {
-                    MapItem value2 = objects[key];
+                    MapItem mapItem = objects[key];
 
                     // A single point cannot form a line, so such items are dropped and disposed.
-                    if (((Polyline)value2.MapItems.GetItem("poly")).Points.Count < 2)
+                    if (((Polyline)mapItem.MapItems.GetItem("poly")).Points.Count < 2)
                     {
                         objects.Remove(key);
-                        value2.Dispose();
+                        mapItem.Dispose();
                     }
                     else
                     {
                         // The source is replaced with CoT regenerated from the polyline, so the
                         // writer outputs the track rather than the first raw event.
-                        PolylineData polyLineData = PolylineData.CreatePolylineDataFromMapObject(value2);
-                        CotEvent cotEvent2 = polyLineData.ToCot();
-                        value2.Properties["cot-event"] = cotEvent2;
-                        value2.Properties["source"] = cotEvent2.ToXml();
+                        PolylineData polyLineData = PolylineData.CreatePolylineDataFromMapObject(mapItem);
+                        CotEvent trackEvent = polyLineData.ToCot();
+                        mapItem.Properties["cot-event"] = trackEvent;
+                        mapItem.Properties["source"] = trackEvent.ToXml();
                     }
                 }
                 return GetExporter(objects.Values.ToArray(), fileName).Export();
@@ -158,18 +158,18 @@ namespace TakReplay.Export
             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "WinTAK");
             path = Path.Combine(path, "Export");
             // At day 5, 14:07:09 UTC this gives ".05.140709".
-            string text = DateTime.UtcNow.ToString(".dd.HHmmss");
+            string suffix = DateTime.UtcNow.ToString(".dd.HHmmss");
             // For example, a 40-character folder and the 10-character suffix leave 204 characters
             // for the name.
-            int maxLength = 254 - path.Length - text.Length;
+            int maxLength = 254 - path.Length - suffix.Length;
             // Characters not allowed in file names become underscores.
-            string text2 = FileSystemUtils.GetValidFileName(replayDatabase.Name, "_");
-            if (text2.Length > maxLength)
+            string name = FileSystemUtils.GetValidFileName(replayDatabase.Name, "_");
+            if (name.Length > maxLength)
             {
-                text2 = text2.Substring(0, maxLength);
+                name = name.Substring(0, maxLength);
             }
-            text2 += text;
-            return Path.Combine(path, text2);
+            name += suffix;
+            return Path.Combine(path, name);
         }
     }
 }
