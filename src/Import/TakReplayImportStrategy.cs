@@ -63,15 +63,15 @@ namespace TakReplay.Import
             }
             return Task.Run(() =>
             {
-                string text = Path.GetFileName(filePath);
-                string databasePath = Path.Combine(_preferences.DatabaseDirectory, text);
+                string fileName = Path.GetFileName(filePath);
+                string databasePath = Path.Combine(_preferences.DatabaseDirectory, fileName);
                 // An existing recording is never overwritten; a name clash is reported as not
                 // imported.
                 if (File.Exists(databasePath))
                 {
                     return new ImportResult(ImportAction.NotImported, filePath)
                     {
-                        Message = string.Format(Resources.AlreadyExists, text)
+                        Message = string.Format(Resources.AlreadyExists, fileName)
                     };
                 }
                 // The source file is opened in place so that recordings with no events are refused
@@ -81,7 +81,7 @@ namespace TakReplay.Import
                 {
                     return new ImportResult(ImportAction.NotImported, filePath)
                     {
-                        Message = string.Format(Resources.EmptyRecording, text)
+                        Message = string.Format(Resources.EmptyRecording, fileName)
                     };
                 }
                 if (!Directory.Exists(_preferences.DatabaseDirectory))
@@ -103,7 +103,7 @@ namespace TakReplay.Import
                 }
                 return new ImportResult(ImportAction.Imported, filePath)
                 {
-                    Message = string.Format(Resources.ImportedSuccessfullyAs, text, Name)
+                    Message = string.Format(Resources.ImportedSuccessfullyAs, fileName, Name)
                 };
             });
         }
