@@ -51,7 +51,7 @@ namespace TakReplay.CreationOptions
             try
             {
                 string source = serverUri.OriginalString;
-                string address = string.Format(CultureInfo.InvariantCulture, "{0}://{1}:{2}/Marti/api/cot/sa?start={3}&end={4}", protocol, serverUri.Host, port, startTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture), endTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture), -120, 20, -60, 45);
+                string address = string.Format(CultureInfo.InvariantCulture, "{0}://{1}:{2}/Marti/api/cot/sa?start={3}&end={4}", protocol, serverUri.Host, port, startTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture), endTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture));
                 // The envelope bounds are added as left/bottom/right/top (min X, min Y, max X, max
                 // Y).
                 if (envelope != null)
