@@ -111,12 +111,12 @@ namespace TakReplay.Services
         }
 
         /// <summary>
-        /// Looks up by id, not by position, and returns null when no row matches. Because index is
+        /// Looks up by id, not by position, and returns null when no row matches. Because id is
         /// an int, the interpolated SQL can only contain a number.
         /// </summary>
-        internal EventRecord GetEvent(int index)
+        internal EventRecord GetEvent(int id)
         {
-            using (var cmd = new SQLiteCommand($"SELECT * FROM {TableEvents} WHERE {ColumnId} = {index}", _database))
+            using (var cmd = new SQLiteCommand($"SELECT * FROM {TableEvents} WHERE {ColumnId} = {id}", _database))
             {
                 using (var reader = cmd.ExecuteReader())
                 {
