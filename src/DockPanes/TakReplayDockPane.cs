@@ -626,11 +626,11 @@ namespace TakReplay.DockPanes
         /// Looks up the timeline pane by its id string. This pane is hidden even if that lookup
         /// fails.
         /// </summary>
-        private void Replay(TakReplayDatabaseViewModel param)
+        private void Replay(TakReplayDatabaseViewModel viewModel)
         {
             if (_dockingManager.GetDockPane("TakReplay_DockPanes_TakReplayTimelineDockPane") is TakReplayTimelineDockPane pane)
             {
-                pane.SelectedViewModel = param;
+                pane.SelectedViewModel = viewModel;
                 pane.Activate();
             }
 
@@ -641,17 +641,17 @@ namespace TakReplay.DockPanes
         /// The database is closed first because an open file cannot be deleted. If deletion fails
         /// with an IOException, the entry is still removed from the list.
         /// </summary>
-        private void Delete(TakReplayDatabaseViewModel param)
+        private void Delete(TakReplayDatabaseViewModel viewModel)
         {
-            param.Database.Close();
+            viewModel.Database.Close();
 
             try
             {
-                File.Delete(param.Database.FilePath);
+                File.Delete(viewModel.Database.FilePath);
             }
             catch (IOException) { }
 
-            _viewModels.Remove(param);
+            _viewModels.Remove(viewModel);
         }
 
         private void OpenFolder()

@@ -61,9 +61,9 @@ namespace TakReplay.ViewModels
         /// Parameters that are not an IRecordingExporter are ignored. A null or empty path returned
         /// by the exporter is reported as a failed export.
         /// </summary>
-        private async void Export(object obj)
+        private async void Export(object parameter)
         {
-            if (!(obj is IRecordingExporter exporter))
+            if (!(parameter is IRecordingExporter exporter))
                 return;
 
             var progress = new ProgressNotifier(true) { Message = string.Format(Resources.ExportingRecording) };
